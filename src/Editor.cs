@@ -33,6 +33,20 @@ public class Sprite : ISprite
     }
 }
 
+public class ImageInfo : IImageInfo
+{
+    public Bitmap bitmap;
+    public int idx;
+
+    public int Width { get { return bitmap.Width; } }
+    public int Height { get { return bitmap.Height; } }
+
+    public ImageInfo(Bitmap b, int i) {
+        bitmap = b;
+        idx    = i;
+    }
+}
+
 namespace Styler
 {
 /* Устройство шрифтов */
@@ -251,6 +265,11 @@ public abstract class linkelement:element
 public abstract class fselement:element
 {
     [System.Xml.Serialization.XmlAttribute]public string file;
+}
+public interface Ielements{}
+public interface Ifselements : Ielements
+{
+    string path{get;}
 }
 public abstract class elements<T> : Ielements
 {

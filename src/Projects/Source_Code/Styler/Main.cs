@@ -95,6 +95,7 @@ namespace Styler
             SetStyle(ControlStyles.SupportsTransparentBackColor, true);
 
             // Init menus:
+            textBox1.ContextMenu = null; // Mono's own TextBox menu wins over contextMenuStrip1
             foreach (func fc in call_funcs)
             {
                 ToolStripItem ti = contextMenuStrip1.Items.Add(fc.name);
@@ -284,12 +285,13 @@ namespace Styler
         {
             int pixels = 0;
             Chr lChar = null;
+            int n = 0;
             foreach (byte c in text)
             {
                 Chr chr = fnt.chars.chr[getChrPosition(fnt, c)];
                 if (lChar != null) pixels += getKerningPixels(fnt, lChar, chr);
                 else pixels -= chr.xoffset;
-                if (c.Equals(text.Last())) pixels += chr.xoffset + chr.width;
+                if (++n == text.Length) pixels += chr.xoffset + chr.width;
                 else pixels += chr.xadvance;
                 lChar = chr;
             }
@@ -477,6 +479,7 @@ namespace Styler
             IconsSplit sp = new IconsSplit();
             sp.target = new List<Bitmap>();
             sp.other = new List<Icon>();
+            if (rs.icons.icon != null)
             foreach (Icon ic in new List<Icon>(rs.icons.icon))
             {
                 if (ic.img == i.id)
@@ -641,7 +644,7 @@ namespace Styler
                     // Is this font
                     font fnt = new font();
                     fnt = (font)load(fnt.GetType(), i);
-                    if (fnt.common.pages == 0) break;
+                    if (fnt == null || fnt.common.pages == 0) break;
 
                     foreach (Page p in fnt.pages.page)
                     {
@@ -709,7 +712,7 @@ namespace Styler
                 Image img = (Image)tn.Tag; // images have links with icons!
                 data = new string[] { Path.Combine(style_fi.DirectoryName, rs.images.path, img.file) };
                 if(DoDragDrop(new System.Windows.Forms.DataObject(DataFormats.FileDrop, data), DragDropEffects.Move).HasFlag(DragDropEffects.Move))
-                { TreeNode n = tn.Parent; ReplaceElementsLink<Icon>(rs.icons.icon, rs.images.image[rs.images.image.Length - 1].id, img.id); ElementMoveBack<Image>(img.id, rs.images.image); RemoveLastElement<Image>(rs.images); SaveStyle(); n.Nodes.Clear(); Tree_FillImages(n); }
+                { TreeNode n = tn.Parent; if (rs.icons.icon != null) ReplaceElementsLink<Icon>(rs.icons.icon, rs.images.image[rs.images.image.Length - 1].id, img.id); ElementMoveBack<Image>(img.id, rs.images.image); RemoveLastElement<Image>(rs.images); SaveStyle(); n.Nodes.Clear(); Tree_FillImages(n); }
             }
 
             if(tn.Tag is Icon)
@@ -896,16 +899,17 @@ namespace Styler
         #region SelectInvalidNodes
         void treeView1_DrawNode(object sender, DrawTreeNodeEventArgs e)
         {
+            System.Drawing.Font nf = null;
             string file = Tree_fseGetFileName(e.Node);
             if (file != null && !File.Exists(file))
-                e.Node.NodeFont = new System.Drawing.Font(e.Node.TreeView.Font, FontStyle.Strikeout);
+                nf = new System.Drawing.Font(e.Node.TreeView.Font, FontStyle.Strikeout);
             else
             {
                 file = Tree_hndGetFileName(e.Node);
                 if (file != null && File.Exists(file))
-                    e.Node.NodeFont = new System.Drawing.Font(e.Node.TreeView.Font, FontStyle.Underline);
-                else e.Node.NodeFont = null;
+                    nf = new System.Drawing.Font(e.Node.TreeView.Font, FontStyle.Underline);
             }
+            if (!Equals(e.Node.NodeFont, nf)) e.Node.NodeFont = nf; // Mono repaints the tree on every set
             e.DrawDefault = true;
         }
         #endregion
