@@ -80,6 +80,14 @@ namespace Styler.Tests
             Call(m, "treeView1_DragDrop", tv, e);
         }
 
+        // an imported image with two icon pictures (red 20x10, lime 15x25) dropped on it
+        static void Sprite(Main m, string d)
+        {
+            Drop(m, Res(m, 0), Png(d, "pic.png", 40, 30, Color.Blue));
+            Drop(m, Res(m, 0).Nodes[0], Png(d, "i1.png", 20, 10, Color.Red));
+            Drop(m, Res(m, 0).Nodes[0], Png(d, "i2.png", 15, 25, Color.Lime));
+        }
+
         static void DoubleClick(Main m, TreeNode n)
         {
             Call(m, "treeView1_NodeMouseDoubleClick", Tree(m), new TreeNodeMouseClickEventArgs(n, MouseButtons.Left, 2, 0, 0));
@@ -411,9 +419,7 @@ namespace Styler.Tests
             string d = Dir(sty);
             using (Main m = Open(sty))
             {
-                Drop(m, Res(m, 0), Png(d, "pic.png", 40, 30, Color.Blue));
-                Drop(m, Res(m, 0).Nodes[0], Png(d, "i1.png", 20, 10, Color.Red));
-                Drop(m, Res(m, 0).Nodes[0], Png(d, "i2.png", 15, 25, Color.Lime));
+                Sprite(m, d);
                 Assert.Equal(2, Res(m, 0).Nodes[0].Nodes.Count);
             }
             XmlDocument x = new XmlDocument();
@@ -551,9 +557,7 @@ namespace Styler.Tests
             string d = Dir(sty);
             using (Main m = Open(sty))
             {
-                Drop(m, Res(m, 0), Png(d, "pic.png", 8, 8, Color.Blue));
-                Drop(m, Res(m, 0).Nodes[0], Png(d, "i1.png", 20, 10, Color.Red));
-                Drop(m, Res(m, 0).Nodes[0], Png(d, "i2.png", 15, 25, Color.Lime));
+                Sprite(m, d);
                 resources rs = Rs(m);
                 Image img = rs.images.image[0];
                 // the steps of treeView1_ItemDrag for the first icon, as when DoDragDrop reports Move
