@@ -1,6 +1,6 @@
 // Stand-in for NAudio's MediaFoundationResampler, which needs Windows Media Foundation (mfplat.dll).
 // Built in only off Windows. Resamples with NAudio's managed WdlResamplingSampleProvider, mixes the
-// source channels down to the output's channel count and writes 8- or 16-bit PCM.
+// source channels down to the output's channel count and writes 8-bit unsigned PCM, what Styler asks for.
 using System;
 using NAudio.Wave.SampleProviders;
 
@@ -24,8 +24,8 @@ namespace NAudio.Wave
 
         public int Read(byte[] buffer, int offset, int count)
         {
-            int bytes = outputFormat.BitsPerSample / 8, channels = outputFormat.Channels;
-            int frames = count / (bytes * channels);
+            int channels = outputFormat.Channels;
+            int frames = count / channels;
             if (samples.Length < frames * sourceChannels) samples = new float[frames * sourceChannels];
             frames = resampler.Read(samples, 0, frames * sourceChannels) / sourceChannels;
             int o = offset;
@@ -40,13 +40,7 @@ namespace NAudio.Wave
                         s /= sourceChannels;
                     }
                     s = Math.Max(-1f, Math.Min(1f, s));
-                    if (bytes == 1) buffer[o++] = (byte)Math.Round(128 + s * 127);
-                    else
-                    {
-                        short v = (short)(s * 32767);
-                        buffer[o++] = (byte)v;
-                        buffer[o++] = (byte)(v >> 8);
-                    }
+                    buffer[o++] = (byte)Math.Round(128 + s * 127);
                 }
             return o - offset;
         }

@@ -88,6 +88,13 @@ namespace Styler.Tests
             Drop(m, Res(m, 0).Nodes[0], Png(d, "i2.png", 15, 25, Color.Lime));
         }
 
+        // an imported 6x5 image double-clicked onto the preview
+        static void Preview(Main m, string d)
+        {
+            Drop(m, Res(m, 0), Png(d, "pic.png", 6, 5, Color.Blue));
+            DoubleClick(m, Res(m, 0).Nodes[0]);
+        }
+
         static void DoubleClick(Main m, TreeNode n)
         {
             Call(m, "treeView1_NodeMouseDoubleClick", Tree(m), new TreeNodeMouseClickEventArgs(n, MouseButtons.Left, 2, 0, 0));
@@ -322,8 +329,7 @@ namespace Styler.Tests
             string sty = NewStyle();
             using (Main m = Open(sty))
             {
-                Drop(m, Res(m, 0), Png(Dir(sty), "p.png", 4, 4, Color.Blue));
-                DoubleClick(m, Res(m, 0).Nodes[0]);
+                Preview(m, Dir(sty));
                 Assert.Single(Get<PictureBox>(m, "pictureBox1").Controls);
                 Call(m, "очиститьToolStripMenuItem_Click", null, EventArgs.Empty);
                 Assert.Empty(Get<PictureBox>(m, "pictureBox1").Controls);
@@ -404,8 +410,7 @@ namespace Styler.Tests
             string sty = NewStyle();
             using (Main m = Open(sty))
             {
-                Drop(m, Res(m, 0), Png(Dir(sty), "pic.png", 6, 5, Color.Blue));
-                DoubleClick(m, Res(m, 0).Nodes[0]);
+                Preview(m, Dir(sty));
                 PictureBox p = (PictureBox)Innermost(m);
                 Assert.Same(Rs(m).images.image[0], p.Tag);
                 Assert.Equal(new Size(6, 5), p.Image.Size);
