@@ -100,18 +100,21 @@ namespace Styler.Tests
             Call(m, "treeView1_NodeMouseDoubleClick", Tree(m), new TreeNodeMouseClickEventArgs(n, MouseButtons.Left, 2, 0, 0));
         }
 
-        // Answers the next input box with text (Cancel when empty) as a user would.
-        static void Answer(string text)
+        // Answers the next input or message boxes, one text each (Cancel when empty), as a user would.
+        static void Answer(params string[] texts)
         {
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 50 };
+            int n = 0;
+            Form last = null;
             t.Tick += delegate
             {
                 foreach (Form f in Application.OpenForms)
-                    if (!(f is Main))
+                    if (!(f is Main) && f != last)
                     {
-                        t.Stop();
-                        f.Controls.OfType<TextBox>().First().Text = text;
-                        f.DialogResult = text.Length > 0 ? DialogResult.OK : DialogResult.Cancel;
+                        if (++n == texts.Length) t.Stop();
+                        foreach (TextBox tb in f.Controls.OfType<TextBox>()) tb.Text = texts[n - 1];
+                        f.DialogResult = texts[n - 1].Length > 0 ? DialogResult.OK : DialogResult.Cancel;
+                        last = f;
                         return;
                     }
             };
@@ -203,6 +206,9 @@ namespace Styler.Tests
                 Assert.Equal("0 -> a.wav", Res(m, 1).Nodes[0].Text);
                 Assert.False(Get<ToolStripMenuItem>(m, "сохранитьToolStripMenuItem").Enabled);
             }
+            Answer(""); // the message that the style can't be loaded
+            using (Main m = new Main(new[] { Path.Combine(Dir(sty), "none.sty") }))
+                Assert.Equal(Path.GetFullPath("gstyle.sty") + " :: 4.3'", m.Text);
         }
 
         [Fact]
@@ -219,6 +225,12 @@ namespace Styler.Tests
                 Call(m, "Tree_LoadStyle");
                 Assert.Equal(other + " :: 4.3'", m.Text);
                 Assert.Equal("0 -> f.fnt", Res(m, 2).Nodes[0].Text);
+
+                style st = Get<style>(m, "st");
+                Set(m, "style_fi", new FileInfo(Txt(Dir(other), "bad.sty", "<style")));
+                Answer("");
+                Assert.Throws<TargetInvocationException>(() => Call(m, "LoadStyle"));
+                Assert.Same(st, Get<style>(m, "st"));
             }
         }
 
@@ -414,6 +426,10 @@ namespace Styler.Tests
                 PictureBox p = (PictureBox)Innermost(m);
                 Assert.Same(Rs(m).images.image[0], p.Tag);
                 Assert.Equal(new Size(6, 5), p.Image.Size);
+
+                File.Delete(Path.Combine(Dir(sty), "images", Rs(m).images.image[0].file));
+                DoubleClick(m, Res(m, 0).Nodes[0]);
+                Assert.Same(p, Innermost(m));
             }
         }
 
@@ -452,10 +468,16 @@ namespace Styler.Tests
                 DoubleClick(m, Res(m, 0).Nodes[0].Nodes[0]);
                 PictureBox p = (PictureBox)Innermost(m);
                 Call(m, "pictureBox_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Call(m, "pictureBox_MouseMove", p, new MouseEventArgs(MouseButtons.Left, 0, -100, -100, 0));
+                Assert.StartsWith("Min X-19:Y-9;", Get<ToolStripStatusLabel>(m, "toolStripStatusLabel1").Text);
                 Call(m, "pictureBox_MouseMove", p, new MouseEventArgs(MouseButtons.Left, 0, 30, 40, 0));
                 Call(m, "pictureBox_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 30, 40, 0));
                 Assert.Equal("Min X30:Y40; Cen X40:Y45; Max X50:Y50", Get<ToolStripStatusLabel>(m, "toolStripStatusLabel1").Text);
                 Assert.Equal(Color.Red.ToArgb(), ((Bitmap)p.Image).GetPixel(30, 40).ToArgb());
+
+                File.Delete(Path.Combine(Dir(sty), "images", Rs(m).images.image[0].file));
+                DoubleClick(m, Res(m, 0).Nodes[0].Nodes[0]);
+                Assert.Same(p, Innermost(m));
             }
         }
 
@@ -515,8 +537,12 @@ namespace Styler.Tests
                 Answer("TWO");
                 DoubleClick(m, Res(m, 3).Nodes[0].Nodes[1]);
                 Assert.Equal("1 -> TWO", Res(m, 3).Nodes[0].Nodes[1].Text);
+                string file = Path.Combine(Dir(sty), "texts", "floors.txt");
+                Assert.Equal(new[] { "one", "TWO", "three" }, File.ReadAllLines(file));
+
+                File.Delete(file);
+                DoubleClick(m, Res(m, 3).Nodes[0].Nodes[1]);
             }
-            Assert.Equal(new[] { "one", "TWO", "three" }, File.ReadAllLines(Path.Combine(Dir(sty), "texts", "floors.txt")));
         }
 
         [Fact]
@@ -552,6 +578,11 @@ namespace Styler.Tests
                 Assert.Equal(28, text.Width);
                 Assert.Equal(Color.Cyan.ToArgb(), text.GetPixel(9, 8).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), text.GetPixel(27, 8).ToArgb());
+
+                File.Delete(Path.Combine(Dir(sty), "fonts", "tf.fnt"));
+                Answer("AB", ""); // and the message that the font can't be loaded
+                DoubleClick(m, Res(m, 2).Nodes[0]);
+                Assert.Same(text, ((PictureBox)Innermost(m)).Tag);
             }
         }
 
@@ -575,10 +606,17 @@ namespace Styler.Tests
                 Icon left = rs.icons.icon.Single();
                 Assert.Equal(0, left.id);
                 Assert.Equal(new Size(15, 25), new Size(left.width, left.height));
+                using (Bitmap sprite = new Bitmap(Path.Combine(d, "images", "pic.png")))
+                    Assert.Equal(new Size(15, 25), sprite.Size);
+                Assert.Contains("<icons count=\"1\">", File.ReadAllText(Path.Combine(d, "gstyle.rsc")));
+
+                // an icon or a string whose file is missing is not dragged out
+                Drop(m, Res(m, 3), Txt(d, "floors.txt", "one"));
+                File.Delete(Path.Combine(d, "images", "pic.png"));
+                File.Delete(Path.Combine(d, "texts", "floors.txt"));
+                Call(m, "treeView1_ItemDrag", Tree(m), new ItemDragEventArgs(MouseButtons.Left, Res(m, 0).Nodes[0].Nodes[0]));
+                Call(m, "treeView1_ItemDrag", Tree(m), new ItemDragEventArgs(MouseButtons.Left, Res(m, 3).Nodes[0].Nodes[0]));
             }
-            using (Bitmap sprite = new Bitmap(Path.Combine(d, "images", "pic.png")))
-                Assert.Equal(new Size(15, 25), sprite.Size);
-            Assert.Contains("<icons count=\"1\">", File.ReadAllText(Path.Combine(d, "gstyle.rsc")));
         }
 
         [Fact]

@@ -72,7 +72,7 @@ namespace Styler
             if (args.Length > 0)
 			{
                 style_fi = new FileInfo(args[0]);
-				LoadStyle();
+				try { LoadStyle(); } catch { style_fi = new FileInfo("gstyle.sty"); }
 				сохранитьToolStripMenuItem.Enabled = false;
 			}
 			else
@@ -112,9 +112,12 @@ namespace Styler
         }
         void LoadStyle()
         {
-            st = (style)load(st.GetType(), style_fi.FullName);
-            pg = (program)load(pg.GetType(), Path.Combine(style_fi.DirectoryName, st.program));
-            rs = (resources)load(rs.GetType(), Path.Combine(style_fi.DirectoryName, st.resources));
+            style s = (style)load(st.GetType(), style_fi.FullName);
+            if (s == null) throw new InvalidDataException(style_fi.FullName);
+            program p = (program)load(pg.GetType(), Path.Combine(style_fi.DirectoryName, s.program));
+            resources r = (resources)load(rs.GetType(), Path.Combine(style_fi.DirectoryName, s.resources));
+            if (p == null || r == null) throw new InvalidDataException(style_fi.FullName);
+            st = s; pg = p; rs = r;
             Text = style_fi.FullName + " :: " + dispaly_type[display_select];
         }
         #endregion
@@ -236,8 +239,9 @@ namespace Styler
         {
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
+                FileInfo fi = style_fi;
                 style_fi = new FileInfo(openFileDialog1.FileName);
-                try{ LoadStyle(); } catch { return; }
+                try{ LoadStyle(); } catch { style_fi = fi; return; }
                 treeView1.Nodes.Clear();
                 Tree_LoadStyle();
                 сохранитьToolStripMenuItem.Enabled = false;
@@ -306,10 +310,10 @@ namespace Styler
             {
                 Sound s = (Sound)e.Node.Tag;
                 SoundPlayer splyr = new SoundPlayer(Path.Combine(style_fi.DirectoryName, rs.sounds.path, s.file));
-                splyr.Play();
+                if (File.Exists(splyr.SoundLocation)) splyr.Play();
             }
 
-            if (e.Node.Tag is Image && e.Node.Nodes.Count == 0) // only normal image without sprite
+            if (e.Node.Tag is Image && e.Node.Nodes.Count == 0 && File.Exists(Tree_fseGetFileName(e.Node))) // only normal image without sprite
             {
                 Image i = (Image)e.Node.Tag;
 
@@ -324,7 +328,7 @@ namespace Styler
                 t.Controls.Add(p);
             }
 
-            if (e.Node.Tag is Icon)
+            if (e.Node.Tag is Icon && File.Exists(Tree_fseGetFileName(e.Node.Parent)))
             {
                 Icon ico = (Icon)e.Node.Tag;
                 int k = 0;
@@ -379,7 +383,7 @@ namespace Styler
                 }
             }
 
-            if (e.Node.Tag is Str)
+            if (e.Node.Tag is Str && File.Exists(Tree_fseGetFileName(e.Node.Parent)))
             {
                 Str t = (Str)e.Node.Tag;
                 string fl = Path.Combine(style_fi.DirectoryName, rs.texts.path, rs.texts.text[t.text].file);
@@ -404,7 +408,7 @@ namespace Styler
                 font fnt = new font();
                 fnt = (font)load(fnt.GetType(), Path.Combine(style_fi.DirectoryName, rs.fonts.path, f.file));
 
-                if (last_input.Length > 0)
+                if (fnt != null && last_input.Length > 0)
                 {
                     PictureBox p = new PictureBox();
                     p.Dock = DockStyle.Fill;
@@ -715,7 +719,7 @@ namespace Styler
                 { TreeNode n = tn.Parent; if (rs.icons.icon != null) ReplaceElementsLink<Icon>(rs.icons.icon, rs.images.image[rs.images.image.Length - 1].id, img.id); ElementMoveBack<Image>(img.id, rs.images.image); RemoveLastElement<Image>(rs.images); SaveStyle(); n.Nodes.Clear(); Tree_FillImages(n); }
             }
 
-            if(tn.Tag is Icon)
+            if(tn.Tag is Icon && File.Exists(Tree_fseGetFileName(tn.Parent)))
             {
                 TreeNode pn = tn.Parent; // root node to refill icons
                 Image img = (Image)pn.Tag; // root node image
@@ -747,7 +751,7 @@ namespace Styler
                 }
             }
 
-            if(tn.Tag is Str)
+            if(tn.Tag is Str && File.Exists(Tree_fseGetFileName(tn.Parent)))
             {
                 TreeNode pn = tn.Parent;
                 Text txt = (Text)pn.Tag;
@@ -788,7 +792,7 @@ namespace Styler
                 dd.Add(Path.Combine(style_fi.DirectoryName, rs.fonts.path, (tn.Tag as Font).file));
                 font fnt = new font();
                 fnt = (font)load(fnt.GetType(), dd[0]);
-                foreach (Page p in fnt.pages.page) dd.Add(Path.Combine(style_fi.DirectoryName, rs.fonts.path, p.file));
+                if (fnt != null) foreach (Page p in fnt.pages.page) dd.Add(Path.Combine(style_fi.DirectoryName, rs.fonts.path, p.file));
                 if(DoDragDrop(new System.Windows.Forms.DataObject(DataFormats.FileDrop, dd.ToArray()), DragDropEffects.Move).HasFlag(DragDropEffects.Move))
                 { TreeNode n = tn.Parent; ElementMoveBack<Font>((tn.Tag as Font).id, rs.fonts.font); RemoveLastElement<Font>(rs.fonts); SaveStyle(); n.Nodes.Clear(); Tree_FillFonts(n); }
             }
@@ -860,7 +864,8 @@ namespace Styler
         {
             if (picture_select != null)
             {
-                picBoxDraw(picture_select, e.X, e.Y);
+                Bitmap obj = (Bitmap)picture_select.Tag; // a pixel of it stays, an empty bitmap can't be made
+                picBoxDraw(picture_select, Math.Max(e.X, 1 - obj.Width), Math.Max(e.Y, 1 - obj.Height));
                 picBoxDrawSelection(picture_select);
 
 
