@@ -306,11 +306,11 @@ namespace Styler
         #region TreeToPictureBox
         void treeView1_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            if (e.Node.Tag is Sound)
+            if (e.Node.Tag is Sound && File.Exists(Tree_fseGetFileName(e.Node)))
             {
                 Sound s = (Sound)e.Node.Tag;
                 SoundPlayer splyr = new SoundPlayer(Path.Combine(style_fi.DirectoryName, rs.sounds.path, s.file));
-                if (File.Exists(splyr.SoundLocation)) splyr.Play();
+                splyr.Play();
             }
 
             if (e.Node.Tag is Image && e.Node.Nodes.Count == 0 && File.Exists(Tree_fseGetFileName(e.Node))) // only normal image without sprite
