@@ -37,7 +37,7 @@ namespace Styler
             new func {name = "aps", args = new List<string>{"tsid", "fsid"}, clarif = "дописать в конец строки {0} строку {1}"},
             new func {name = "apn", args = new List<string>{"tsid", "num", "digs"}, clarif = "дописать в конец строки {0} число {1} из {2} цифр с левым заполнением 0"}
         };
-        static readonly string[] dispaly_type = { "4.3'", "7'", "8'"};
+        static readonly string[] display_type = { "4.3'", "7'", "8'"};
         static readonly Size[] display_XY = { new Size(480, 272), new Size(800, 480), new Size(800, 600) }; // default, width only for height value select
         
         style st;
@@ -87,7 +87,7 @@ namespace Styler
             // Init display sizes
             display_select = 0;
 
-            Text = style_fi.FullName + " :: " + dispaly_type[display_select];
+            Text = style_fi.FullName + " :: " + display_type[display_select];
             Draw_DisplayLimits();
 
             // Init drag drop
@@ -118,7 +118,7 @@ namespace Styler
             resources r = (resources)load(rs.GetType(), Path.Combine(style_fi.DirectoryName, s.resources));
             if (p == null || r == null) throw new InvalidDataException(style_fi.FullName);
             st = s; pg = p; rs = r;
-            Text = style_fi.FullName + " :: " + dispaly_type[display_select];
+            Text = style_fi.FullName + " :: " + display_type[display_select];
         }
         #endregion
 
@@ -543,7 +543,7 @@ namespace Styler
         #endregion
 
         #region DragDrop
-        void Form1_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
+        void treeView1_DragEnter(object sender, System.Windows.Forms.DragEventArgs e)
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop)) e.Effect = DragDropEffects.Copy;
             else e.Effect = DragDropEffects.None;
@@ -566,8 +566,8 @@ namespace Styler
                         using (AudioFileReader rd = new AudioFileReader(i))
                         {
                             WaveFormat wf = new WaveFormat(44100, 8, 1);
-                            using (MediaFoundationResampler rs = new MediaFoundationResampler(rd, wf))
-                                WaveFileWriter.CreateWaveFile(Path.Combine(style_fi.DirectoryName, this.rs.sounds.path, fi.Name), rs);
+                            using (MediaFoundationResampler resampler = new MediaFoundationResampler(rd, wf))
+                                WaveFileWriter.CreateWaveFile(Path.Combine(style_fi.DirectoryName, rs.sounds.path, fi.Name), resampler);
                         }
                     }
                     catch { break; }
@@ -688,8 +688,8 @@ namespace Styler
         }
         void выбратьToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (++display_select >= dispaly_type.Length) display_select = 0;
-            this.Text = style_fi.FullName + " :: " + dispaly_type[display_select];
+            if (++display_select >= display_type.Length) display_select = 0;
+            this.Text = style_fi.FullName + " :: " + display_type[display_select];
             Draw_DisplayLimits();
         }
         #endregion
