@@ -190,7 +190,7 @@ public class program
         layers=0;
         groups=0;
         path="funcs";
-        Handler[] hlr=new Handler[]
+        handler=new Handler[]
         {
             new Handler("EMERGENCY", "emergency.fnc"),
             new Handler("MINUTES", "minutes.fnc"),
@@ -233,7 +233,6 @@ public class program
             new Handler("OPTION2", "option2.fnc"),
             new Handler("OPTION3", "option3.fnc")
         };
-        handler=hlr;
     }
 }
 public class Handler

@@ -48,7 +48,6 @@ namespace Styler
 
         int display_select;
 
-        List<PictureBox> pbl = new List<PictureBox>();
         PictureBox picture_select;
         Point mtip;
         string last_input;
@@ -324,7 +323,7 @@ namespace Styler
                 p.Tag = i;
 
                 Control t = pictureBox1;
-                while (t.Controls.Count > 0) t = (PictureBox)t.Controls[0];
+                while (t.Controls.Count > 0) t = t.Controls[0];
                 t.Controls.Add(p);
             }
 
@@ -353,7 +352,7 @@ namespace Styler
                 p.MouseMove += new MouseEventHandler(pictureBox_MouseMove);
 
                 Control t = pictureBox1;
-                while (t.Controls.Count > 0) t = (PictureBox)t.Controls[0];
+                while (t.Controls.Count > 0) t = t.Controls[0];
                 t.Controls.Add(p);
             }
 
@@ -405,8 +404,7 @@ namespace Styler
 
                 last_input = Interaction.InputBox("Введите строку для отображения", f.file, last_input);
 
-                font fnt = new font();
-                fnt = (font)load(fnt.GetType(), Path.Combine(style_fi.DirectoryName, rs.fonts.path, f.file));
+                font fnt = (font)load(typeof(font), Path.Combine(style_fi.DirectoryName, rs.fonts.path, f.file));
 
                 if (fnt != null && last_input.Length > 0)
                 {
@@ -418,7 +416,7 @@ namespace Styler
                     p.MouseMove += new MouseEventHandler(pictureBox_MouseMove);
 
                     Control c = pictureBox1;
-                    while (c.Controls.Count > 0) c = (PictureBox)c.Controls[0];
+                    while (c.Controls.Count > 0) c = c.Controls[0];
                     c.Controls.Add(p);
 
                     int px = 0;
@@ -528,9 +526,8 @@ namespace Styler
             i.height = sprite.Height;
             Bitmap bmp = new Bitmap(i.width, i.height, PixelFormat.Format32bppArgb);
             using (Graphics g = Graphics.FromImage(bmp))
-                foreach (IMappedImageInfo mi in sprite.MappedImages.OrderBy(m => (m.ImageInfo as ImageInfo).idx))
+                foreach (IMappedImageInfo o in sprite.MappedImages.OrderBy(m => (m.ImageInfo as ImageInfo).idx))
                 {
-                    MappedImageInfo o = (MappedImageInfo)mi;
                     Point p = new Point(o.X, o.Y);
                     Icon ic = new Icon(p.X, p.Y, o.ImageInfo.Width, o.ImageInfo.Height);
                     ic.img = i.id;
@@ -646,8 +643,7 @@ namespace Styler
                 {
                     FileInfo fi = new FileInfo(Path.ChangeExtension(i, ".fnt"));
                     // Is this font
-                    font fnt = new font();
-                    fnt = (font)load(fnt.GetType(), i);
+                    font fnt = (font)load(typeof(font), i);
                     if (fnt == null || fnt.common.pages == 0) break;
 
                     foreach (Page p in fnt.pages.page)
@@ -790,8 +786,7 @@ namespace Styler
             {
                 List<string> dd = new List<string>(); // font file and its pages
                 dd.Add(Path.Combine(style_fi.DirectoryName, rs.fonts.path, (tn.Tag as Font).file));
-                font fnt = new font();
-                fnt = (font)load(fnt.GetType(), dd[0]);
+                font fnt = (font)load(typeof(font), dd[0]);
                 if (fnt != null) foreach (Page p in fnt.pages.page) dd.Add(Path.Combine(style_fi.DirectoryName, rs.fonts.path, p.file));
                 if(DoDragDrop(new System.Windows.Forms.DataObject(DataFormats.FileDrop, dd.ToArray()), DragDropEffects.Move).HasFlag(DragDropEffects.Move))
                 { TreeNode n = tn.Parent; ElementMoveBack<Font>((tn.Tag as Font).id, rs.fonts.font); RemoveLastElement<Font>(rs.fonts); SaveStyle(); n.Nodes.Clear(); Tree_FillFonts(n); }
@@ -804,8 +799,7 @@ namespace Styler
         Rectangle picBoxGetRect(PictureBox pb)
         {
             Bitmap obj = (Bitmap)pb.Tag;
-            Rectangle obj_r = new Rectangle(pb.Image.Width - obj.Width, pb.Image.Height - obj.Height, obj.Width, obj.Height);
-            return obj_r;
+            return new Rectangle(pb.Image.Width - obj.Width, pb.Image.Height - obj.Height, obj.Width, obj.Height);
         }
 
         void picBoxDrawSelection(PictureBox pb)
@@ -970,7 +964,7 @@ namespace Styler
                             Point t = textBox1.GetPositionFromCharIndex(v.Index);
                             float d = textBox1.Font.FontFamily.GetCellDescent(textBox1.Font.Style);
                             float h = textBox1.Font.FontFamily.GetEmHeight(textBox1.Font.Style);
-                            t.Y += (int)Math.Round((1 + (float)d / h) * textBox1.Font.Height);
+                            t.Y += (int)Math.Round((1 + d / h) * textBox1.Font.Height);
                             toolTip1.Show(f.get_fullTip(), textBox1, t);
                         }
                         return;
